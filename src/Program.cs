@@ -117,7 +117,7 @@ namespace DeployTemplate
 
                 foreach (string version in vsDocs)
                 {
-                    string templatesFolder = Path.Combine(version, @"Templates\ProjectTemplates\Visual C#\AWS\");
+                    string templatesFolder = Path.Combine(version, @"Templates\ProjectTemplates\Visual C#\BELLATIA\");
                     if (Directory.Exists(templatesFolder))
                     {
                         // Takes every zip file in the folder, not only those matching the install
