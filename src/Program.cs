@@ -44,7 +44,7 @@ namespace DeployTemplate
                 if (templates.Length > 0)
                 {
                     string myDocs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                    string[] vsDocs = Directory.GetDirectories(myDocs.ToString(), "Visual Studio*"); // 2010, 2012, 2013, 2015
+                    string[] vsDocs = Directory.GetDirectories(myDocs, "Visual Studio*"); // 2010, 2012, 2013, 2015
 
                     // The log file is used for guiding users in the event any errors come up during the install
                     string log = Path.Combine(srcFolder, "BELLATIA_SDK_DeployTemplate.log");
@@ -113,7 +113,7 @@ namespace DeployTemplate
             try
             {
                 string myDocs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                string[] vsDocs = Directory.GetDirectories(myDocs.ToString(), "Visual Studio*"); // 2010, 2012, 2013, 2015
+                string[] vsDocs = Directory.GetDirectories(myDocs, "Visual Studio*"); // 2010, 2012, 2013, 2015
 
                 foreach (string version in vsDocs)
                 {
